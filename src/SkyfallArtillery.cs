@@ -5,8 +5,6 @@ using System.Reflection;
 using System.Xml.Serialization;
 using BepInEx;
 using BepInEx.Configuration;
-using Sirenix.Serialization;
-using Sirenix.Serialization.Config;
 using UnityEngine;
 using Landfall.TABS;
 

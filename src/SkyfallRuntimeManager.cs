@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Landfall.TABS;
-using Landfall.AI;
 
 namespace VallaTec
 {
