@@ -74,9 +74,12 @@ namespace TABSSimp
     {
         public readonly Faction internalObject;
 
-        internal ModFaction(Faction faction) => internalObject = faction;
+        internal ModFaction(Faction faction)
+        {
+            internalObject = faction;
+        }
 
-        public Texture2D Icon { set => internalObject.Icon = value; }
+        public Texture2D Icon { set { internalObject.Icon = value; } }
 
         // Sets the colour from "#RRGGBB"; the float is ignored.
         public void Color(string hex, float value)
