@@ -39,10 +39,6 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             BepInPlugin info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
-            if (info == null)
-            {
-                throw new InvalidOperationException(GetType().FullName + " has no BepInPlugin attribute.");
-            }
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"));
         }
 
