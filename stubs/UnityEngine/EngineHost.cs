@@ -292,7 +292,7 @@ namespace UnityEngine
             bool more;
             try
             {
-                more = !routine.owner.destroyed && routine.owner.gameObject.activeInHierarchy && routine.steps.MoveNext();
+                more = routine.steps.MoveNext();
             }
             catch (Exception error)
             {

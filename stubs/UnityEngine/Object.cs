@@ -145,7 +145,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return isEnabled && !destroyed && owner.activeInHierarchy; } }
+        public bool isActiveAndEnabled { get { return live; } }
     }
 
     public class MonoBehaviour : Behaviour
