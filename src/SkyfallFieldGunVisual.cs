@@ -88,14 +88,16 @@ namespace VallaTec
                 new Vector2(-0.18f, 1.12f),
                 new Vector2(-0.10f, 0.65f)
             }, shieldZ, 0.075f, oliveMaterial);
+            // Starts at the outer bottom corner, as the left plate does, so the fan from point 0
+            // sees every point past the inner notch.
             PolygonPlate("ShieldRight", new Vector2[]
             {
+                new Vector2(0.88f, 0.65f),
                 new Vector2(0.10f, 0.65f),
                 new Vector2(0.18f, 1.12f),
                 new Vector2(0.22f, 1.57f),
                 new Vector2(0.68f, 1.57f),
-                new Vector2(0.85f, 1.44f),
-                new Vector2(0.88f, 0.65f)
+                new Vector2(0.85f, 1.44f)
             }, shieldZ, 0.075f, oliveMaterial);
 
             Bar("ShieldLeftTop", new Vector3(-0.83f, 1.48f, shieldZ + 0.05f), new Vector3(-0.24f, 1.59f, shieldZ + 0.05f), 0.04f, 0.04f, edgeMaterial);
@@ -274,10 +276,11 @@ namespace VallaTec
             // root by 0.015.
             TorusRing(name + "Tire", wheel.transform, 0.415f, 0.045f, tireMaterial);
             TorusRing(name + "SteelRim", wheel.transform, 0.355f, 0.024f, hubMaterial);
-            // Turning 90 degrees on Z lays the hub's axis along the X axle.
-            Part(name + "Hub", PrimitiveType.Cylinder, Vector3.zero, Quaternion.Euler(0.0f, 0.0f, 90.0f), new Vector3(0.125f, 0.12f, 0.125f), darkOliveMaterial, wheel.transform);
-            // Ten spokes 36 degrees apart, each from just outside the hub (0.13) to the rim
-            // (0.355); the cylinder's Y axis is turned onto the spoke.
+            // Turning 90 degrees on Z lays the hub's axis along the X axle; 0.26 across gives the
+            // hub a radius of 0.13.
+            Part(name + "Hub", PrimitiveType.Cylinder, Vector3.zero, Quaternion.Euler(0.0f, 0.0f, 90.0f), new Vector3(0.26f, 0.12f, 0.26f), darkOliveMaterial, wheel.transform);
+            // Ten spokes 36 degrees apart, each from the hub's edge (0.13) to the rim (0.355); the
+            // cylinder's Y axis is turned onto the spoke.
             for (int i = 0; i < 10; i++)
             {
                 float angle = i * Mathf.PI * 2.0f / 10.0f;
