@@ -192,7 +192,7 @@ namespace UnityEngine
                     behaviour.awoken = true;
                     Send(behaviour, "Awake");
                 }
-                bool live = active && behaviour.isEnabled && !behaviour.destroyed;
+                bool live = active && behaviour.isEnabled;
                 if (live == behaviour.live) continue;
                 behaviour.live = live;
                 Send(behaviour, live ? "OnEnable" : "OnDisable");
@@ -239,7 +239,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in behaviours.ToArray())
             {
-                if (!behaviour.live || behaviour.destroyed) continue;
+                if (!behaviour.live) continue;
                 // Start comes once, before the behaviour's first update of any kind.
                 if (!behaviour.started)
                 {
