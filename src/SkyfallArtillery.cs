@@ -505,12 +505,12 @@ namespace VallaTec
             }
             catch (Exception error) { Debug.LogError("[Skyfall] Explosion failed: " + error); }
             // Instance-scoped visual only.
-            SkyfallImpactVisual068.Play(location);
+            SkyfallImpactVisual.Play(location);
             Destroy(gameObject);
         }
     }
 
-    internal static class SkyfallImpactVisual068
+    internal static class SkyfallImpactVisual
     {
         private static Material particleMaterial;
         private static Texture2D particleTexture;

@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 namespace VallaTec
 {
     /// <summary>
-    /// V0.6.3: full field-gun model.
+    /// Full field-gun model.
     /// Open-spoke COG wheels, raised split shield, gun pivot elevated to 28 degrees.
     /// Existing Trail Carriage visuals are hidden. Game colliders, hitboxes, and bullets stay unchanged.
     /// </summary>
