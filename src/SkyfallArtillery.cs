@@ -371,13 +371,13 @@ namespace VallaTec
             var origin = position + Vector3.up * .25f;
             float distance = depth + .25f;
             RaycastHit[] hits = groundHits;
-            // The mask ~4 skips layer 2, Unity's Ignore Raycast layer. Triggers are ignored.
-            int count = Physics.RaycastNonAlloc(origin, Vector3.down, hits, distance, ~4, QueryTriggerInteraction.Ignore);
+            // The default layers skip layer 2, Unity's Ignore Raycast layer. Triggers are ignored.
+            int count = Physics.RaycastNonAlloc(origin, Vector3.down, hits, distance, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
             // A full buffer may have dropped the nearest hit, because NonAlloc results are
             // truncated and unordered. The query is repeated without a limit.
             if (count == hits.Length)
             {
-                hits = Physics.RaycastAll(origin, Vector3.down, distance, ~4, QueryTriggerInteraction.Ignore);
+                hits = Physics.RaycastAll(origin, Vector3.down, distance, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
                 count = hits.Length;
             }
             float nearest = float.PositiveInfinity;
@@ -401,7 +401,7 @@ namespace VallaTec
             // The cast runs 0.08 past the step, so a surface just beyond this step's end triggers
             // now instead of being crossed.
             var hits = Physics.SphereCastAll(origin, CollisionRadius, step.normalized,
-                distance + .08f, ~4, QueryTriggerInteraction.Ignore);
+                distance + .08f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
             float nearest = float.PositiveInfinity;
             bool found = false;
             foreach (var hit in hits)

@@ -559,8 +559,8 @@ namespace VallaTec
             }
 
             Transform aim = SkyfallArtilleryGroundTargets.AimTransform(unit);
-            // 420 matches MaxRange, and the limit is inclusive.
-            return aim != null && (aim.position - transform.position).sqrMagnitude <= 420f * 420f;
+            // The MaxRange limit is inclusive.
+            return aim != null && (aim.position - transform.position).sqrMagnitude <= MaxRange * MaxRange;
         }
 
         private void FireIndirectRound()

@@ -181,9 +181,9 @@ namespace VallaTec
             {
                 Vector3 world = modelRoot.transform.TransformPoint(local);
                 // Casts from 3 above each sample down 12, so ground from 3 above to 9 below the
-                // point is found; ~4 clears only bit 2, so every layer but layer 2 is tested, and
-                // trigger colliders are ignored.
-                RaycastHit[] hits = Physics.RaycastAll(world + Vector3.up * 3.0f, Vector3.down, 12.0f, ~4, QueryTriggerInteraction.Ignore);
+                // point is found; the default layers test every layer but layer 2, and trigger
+                // colliders are ignored.
+                RaycastHit[] hits = Physics.RaycastAll(world + Vector3.up * 3.0f, Vector3.down, 12.0f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
                 float best = float.PositiveInfinity;
                 float bestY = 0.0f;
                 foreach (RaycastHit hit in hits)
