@@ -255,7 +255,6 @@ namespace VallaTec
                 if (IsDead(behaviour, data)) continue;
                 float distance = (behaviour.transform.position - startPoint).sqrMagnitude;
                 if (distance > 400f) continue;
-                var weapon = behaviour.GetComponentInChildren<WeaponHandler>();
                 var unit = behaviour as Unit;
                 string unitName = unit != null && unit.unitBlueprint != null && unit.unitBlueprint.Entity != null ? unit.unitBlueprint.Entity.Name : "";
                 // Only units with this exact entity name count as the firing unit.
@@ -282,7 +281,7 @@ namespace VallaTec
                 }
                 var selected = SkyfallArtilleryGroundTargets.ClosestGroundEnemy(shooterUnit, startPoint, MaxTargetSearch);
                 targetRig = SkyfallArtilleryGroundTargets.AimTransform(selected);
-                if (targetRig != null) { landingPoint = targetRig.position; return; }
+                if (targetRig != null) landingPoint = targetRig.position;
                 return;
             }
 

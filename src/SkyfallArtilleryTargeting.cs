@@ -581,7 +581,7 @@ namespace VallaTec
             {
                 // Another component on the same unit fired more recently, so this shot waits until
                 // that cooldown ends.
-                if (Time.time >= 0f && Time.time < earliest)
+                if (Time.time < earliest)
                 {
                     nextFire = Mathf.Max(nextFire, earliest);
                     return;
@@ -663,21 +663,15 @@ namespace VallaTec
                     continue;
                 }
 
-                Behaviour behaviour = handler;
-                if (behaviour == null)
-                {
-                    continue;
-                }
-
                 // Only the first state seen is recorded, so a handler this code disabled is later
                 // restored to its original state.
                 if (!originalHandlerStates.ContainsKey(handler))
                 {
-                    originalHandlerStates.Add(handler, behaviour.enabled);
+                    originalHandlerStates.Add(handler, handler.enabled);
                 }
-                if (behaviour.enabled)
+                if (handler.enabled)
                 {
-                    behaviour.enabled = false;
+                    handler.enabled = false;
                 }
             }
         }
@@ -686,10 +680,9 @@ namespace VallaTec
         {
             foreach (KeyValuePair<WeaponHandler, bool> item in originalHandlerStates)
             {
-                Behaviour behaviour = item.Key;
-                if (behaviour != null)
+                if (item.Key != null)
                 {
-                    behaviour.enabled = item.Value;
+                    item.Key.enabled = item.Value;
                 }
             }
             // Clearing the map makes the second restore harmless, since OnDestroy follows

@@ -338,10 +338,10 @@ namespace VallaTec
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
 
-            GameObject ring2 = new GameObject(name);
-            ring2.transform.SetParent(parent, false);
-            ring2.AddComponent<MeshFilter>().sharedMesh = mesh;
-            ring2.AddComponent<MeshRenderer>().sharedMaterial = material;
+            GameObject torus = new GameObject(name);
+            torus.transform.SetParent(parent, false);
+            torus.AddComponent<MeshFilter>().sharedMesh = mesh;
+            torus.AddComponent<MeshRenderer>().sharedMaterial = material;
         }
 
         private void PolygonPlate(string name, Vector2[] outline, float z, float thickness, Material material)

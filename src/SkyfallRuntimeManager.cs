@@ -279,7 +279,7 @@ namespace VallaTec
                 Transform root = component.transform.root;
                 if (root == null) continue;
                 // Searches inactive children too, so a model is attached at most once per root.
-                if (skyfallCannon && root.GetComponentInChildren<SkyfallFieldGunVisual>(true) == null && LooksLikeSkyfallCannon(root))
+                if (root.GetComponentInChildren<SkyfallFieldGunVisual>(true) == null && LooksLikeSkyfallCannon(root))
                 {
                     root.gameObject.AddComponent<SkyfallFieldGunVisual>();
                     Debug.Log("[Skyfall] Attached custom field-gun model to: " + root.name);
