@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Xml.Serialization;
-using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
 using Landfall.TABS;
 
