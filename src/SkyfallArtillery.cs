@@ -443,11 +443,11 @@ namespace VallaTec
                 if (damage <= 0f) continue;
                 // Each unit's damage is isolated, so one failure does not stop the rest of the
                 // blast.
-                try { float before = unit.data.health; unit.data.healthHandler.TakeDamage(
-                    damage,
-                    location,
-                    assignedShooter,
-                    default(DamageType)); if (unit != null && unit.data != null && (unit.data.Dead || unit.data.health < before))
+                try
+                {
+                    float before = unit.data.health;
+                    unit.data.healthHandler.TakeDamage(damage, location, assignedShooter, default(DamageType));
+                    if (unit != null && unit.data != null && (unit.data.Dead || unit.data.health < before))
                     {
                         damagedThisShot.Add(unit);
                     }
