@@ -15,7 +15,7 @@ namespace VallaTec
 
         public Launcher()
         {
-            UnityEngine.Debug.Log("[Skyfall] Loading TABS artillery v0.7.0 (public release)...");
+            Debug.Log("[Skyfall] Loading TABS artillery v0.7.0 (public release)...");
             // Must be assigned before Main runs, because SkyfallArtillerySettings.Initialize only
             // binds config entries when Config is set. Without it, Ready stays false and the
             // fallback values are used.
@@ -24,7 +24,7 @@ namespace VallaTec
             if (!bootstrapped)
             {
                 bootstrapped = true;
-                UnityEngine.GameObject host = new UnityEngine.GameObject("SkyfallRuntime");
+                GameObject host = new GameObject("SkyfallRuntime");
                 // Keeps the host and its scanner alive across scene loads, such as entering a
                 // battle.
                 UnityEngine.Object.DontDestroyOnLoad(host);
@@ -84,15 +84,15 @@ namespace VallaTec
 
                 // Added to the projectile prefab, so every shell spawned from it carries the arc
                 // behaviour.
-                var skyfall = projectileWrapper.internalObject.AddComponent<SkyfallTankArc>();
-                skyfall.ExplosionPrefab = explosionWrapper != null ? explosionWrapper.internalObject : null;
-                Explosion explosionComponent = skyfall.ExplosionPrefab != null ? skyfall.ExplosionPrefab.GetComponentInChildren<Explosion>(true) : null;
+                var arc = projectileWrapper.internalObject.AddComponent<SkyfallTankArc>();
+                arc.ExplosionPrefab = explosionWrapper != null ? explosionWrapper.internalObject : null;
+                Explosion explosionComponent = arc.ExplosionPrefab != null ? arc.ExplosionPrefab.GetComponentInChildren<Explosion>(true) : null;
                 // The default radius follows the native explosion when one is found, otherwise 5.
                 SkyfallArtillerySettings.Initialize(explosionComponent != null ? explosionComponent.radius : 5f);
 
                 SkyfallArtilleryGroundTargetAI.ProjectilePrefab = projectileWrapper.internalObject;
 
-                if (skyfall.ExplosionPrefab == null)
+                if (arc.ExplosionPrefab == null)
                 {
                     Debug.LogWarning("[Skyfall] No explosion prefab found. Impact may remove the shell without an effect.");
                 }

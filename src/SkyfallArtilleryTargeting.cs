@@ -514,12 +514,12 @@ namespace VallaTec
                 reconsiderAfterImpact = false;
                 if (selected != null && selected != previous)
                 {
-                    UnityEngine.Debug.Log("[SkyfallArtillery0700] TABS selection: cannon=" +
+                    Debug.Log("[SkyfallArtillery0700] TABS selection: cannon=" +
                         shooter.GetInstanceID() + " unit=" + selected.GetInstanceID());
                 }
                 if (recycled)
                 {
-                    UnityEngine.Debug.Log("[SkyfallArtillery0700] All eligible targets previously hit; starting new selection cycle.");
+                    Debug.Log("[SkyfallArtillery0700] All eligible targets previously hit; starting new selection cycle.");
                 }
             }
             // The search timer is re-armed whenever it fires, even if the selection was kept.
@@ -593,7 +593,7 @@ namespace VallaTec
                 if (!warnedNoProjectile)
                 {
                     warnedNoProjectile = true;
-                    UnityEngine.Debug.LogWarning("[SkyfallArtillery066] Indirect projectile prefab missing; no shell spawned.");
+                    Debug.LogWarning("[SkyfallArtillery066] Indirect projectile prefab missing; no shell spawned.");
                 }
                 return;
             }
@@ -626,7 +626,7 @@ namespace VallaTec
                 }
                 if (arc == null)
                 {
-                    UnityEngine.Debug.LogWarning("[SkyfallArtillery066] Spawned shell missing SkyfallTankArc; discarded.");
+                    Debug.LogWarning("[SkyfallArtillery066] Spawned shell missing SkyfallTankArc; discarded.");
                     Destroy(shell);
                     return;
                 }
@@ -641,12 +641,12 @@ namespace VallaTec
 
                 nextFire = Time.time + SkyfallArtillerySettings.ReloadTime;
                 NextAuthorizedShot[instanceId] = nextFire;
-                UnityEngine.Debug.Log("[SkyfallArtillery067] AUTHORIZED single indirect shot at ground target " +
+                Debug.Log("[SkyfallArtillery067] AUTHORIZED single indirect shot at ground target " +
                     selected.name + " (clear line of sight not required).");
             }
             catch (Exception exception)
             {
-                UnityEngine.Debug.LogError("[SkyfallArtillery066] Failed to spawn indirect round: " + exception);
+                Debug.LogError("[SkyfallArtillery066] Failed to spawn indirect round: " + exception);
                 // A failed spawn retries after 2 seconds, and the shared cooldown is not recorded.
                 nextFire = Time.time + 2f;
             }
